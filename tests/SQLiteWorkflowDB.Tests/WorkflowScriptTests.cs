@@ -56,6 +56,7 @@ namespace SQLiteWorkflowDB.Tests
             DataTable progress = database.GetJobProgress();
             Assert.Equal(new object[] { 10L, 20L }, Column(progress, C.ProgressNumSteps));
             Assert.Equal(new object[] { 2L, 4L }, Column(progress, C.ProgressStepsPerSourceFile));
+            Assert.Equal(new object[] { 0.5, 1.5 }, Column(progress, C.ProgressRate));
         }
 
         [Fact]

@@ -96,7 +96,7 @@ namespace Zensaro.Data.SQLite
         //jobProgress
         public const string ProgressNumSteps = "num_steps";
         public const string ProgressStepsPerSourceFile = "steps_per_sourcefile";
-        public const string ProgressRate = "reate";
+        public const string ProgressRate = "rate";
 
         //WorkflowConstant
         public const string ConfigId = "config_id";
