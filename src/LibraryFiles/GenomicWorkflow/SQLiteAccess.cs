@@ -85,7 +85,8 @@ namespace Zensaro.Data.SQLite
         /// <returns></returns>
         public bool TableExists(string tableName)
         {
-            string sqlCommand = string.Format("select count(*) from sqlite_master where type = 'table' and name = '{0}' collate nocase", tableName.Replace("'", "''"));
+            FixInvalidDBCharacters(ref tableName);
+            string sqlCommand = string.Format("select count(*) from sqlite_master where type = 'table' and name = '{0}' collate nocase", tableName);
             return Convert.ToInt32(ExecuteScalar(sqlCommand)) > 0;
         }
 
