@@ -30,18 +30,18 @@ namespace WorkflowExample
                 "values (1, 'CEL', 'Input', '.cel', 0, 0, null, 'Genotyping'), (2, 'CHP', 'Output', '.chp', 1, 1, 1, 'Genotyping');" +
                 "insert into SupportedAnalyses values ('Genotyping', 0);");
 
-            Console.WriteLine("J1 Read a workflow template");
+            Console.WriteLine("Read a workflow template");
             Print("WorkflowConstants", script.GetWorkflowConstants());
             Print("JobConstants", script.GetJobConstants());
             Print("JobProgress", script.GetJobProgress());
             Print("Information", script.GetWFTemplateInformation());
 
-            Console.WriteLine("J2 Choose the analysis");
+            Console.WriteLine("Choose the analysis");
             List<string> analyses = script.GetSupportedAnalyses();
             script.SetActiveAnalysis(analyses[0]);
             Print("SupportedAnalyses", script.ExecuteDataTable("select * from SupportedAnalyses"));
 
-            Console.WriteLine("J3 Create a workflow instance");
+            Console.WriteLine("Create a workflow instance");
             script.CreateWorkflowInstanceRecord("instance-1", "Run 1", "GenomeApp", "app-1");
             script.CreateJobInstanceRecord("1", "qc", "run1/qc.param");
             script.CreateJobInstanceRecord("2", "call", "run1/call.param");
@@ -50,7 +50,7 @@ namespace WorkflowExample
             Print("JobInstance 2", script.GetJobInstanceByJobId("2"));
             Print("JobsForNewWorkflowRun", script.GetJobsForNewWorkflowRun());
 
-            Console.WriteLine("J4 Run and track a workflow");
+            Console.WriteLine("Run and track a workflow");
             script.CreateWorkflowRunsRecord("wf-1", "Run 1", 5, "Queued");
             script.CreateJobRunsRecords("wf-1", "1", 1, "Queued");
             script.CreateJobRunsRecords("wf-1", "2", 2, "Queued");
@@ -61,10 +61,10 @@ namespace WorkflowExample
             Print("WorkflowScript", script.GetWorkflowScriptByWorkflowId("wf-1"));
             Print("Job 2", script.GetJobByWorkflowAndJobId("wf-1", "2"));
 
-            Console.WriteLine("J5 Look up a job by type");
+            Console.WriteLine("Look up a job by type");
             Console.WriteLine("  {0}: {1}", script.GetJobName("GenotypeCalling"), script.GetDefaultParamFile("GenotypeCalling"));
 
-            Console.WriteLine("J6 Keep the source and results file lists");
+            Console.WriteLine("Keep the source and results file lists");
             script.InsertSourcefiles("sample's A.cel");
             script.InsertSourcefiles("sample B.cel");
             script.InsertResultsFiles("sample B.chp");
@@ -73,7 +73,7 @@ namespace WorkflowExample
             script.ClearSourceFileTable();
             script.ClearResultsFileTable();
 
-            Console.WriteLine("J7 Data sources and data files");
+            Console.WriteLine("Data sources and data files");
             Print("DataSources", script.GetDataSourceInformation());
             Print("InputExtensions", script.GetInputFileExtensionsFromDataSources());
             Print("ResultsExtensions", script.GetResultsFileExtensionsFromDataSources());
@@ -90,7 +90,7 @@ namespace WorkflowExample
             history.ExecuteNonQuery(File.ReadAllText(Path.Combine(schema, "WorkflowHistory.sql")));
             history.ExecuteNonQuery("insert into Information values ('schema_version', '1.0')");
 
-            Console.WriteLine("J8 Workflow history");
+            Console.WriteLine("Workflow history");
             DateTime submitted = DateTime.Now;
             history.InsertWorkflow(submitted, "Run 1", "/data/run1", "Run 1", "run1", "delete-run1");
             history.UpdateWorkflowPath("/data/run1", "/archive/run1");
@@ -101,10 +101,10 @@ namespace WorkflowExample
             history.RemoveWorkflow("delete-run1");
             Print("All after removing", history.GetAllWorkflows());
 
-            Console.WriteLine("J9 History database information");
+            Console.WriteLine("History database information");
             Print("Information", history.GetHistoryDatabaseInformation());
 
-            Console.WriteLine("J10 Locked files");
+            Console.WriteLine("Locked files");
             history.InsertSourceFile("sample B.cel", DateTime.Now, "/data", "00:11:22:33:44:55");
             Print("LockedFiles", history.GetSourceFileByFileName("sample B.cel"));
             history.DeleteSourceFile("sample B.cel");

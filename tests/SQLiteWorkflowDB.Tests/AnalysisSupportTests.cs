@@ -7,7 +7,7 @@ using C = Zensaro.Data.SQLite.WorkflowScriptColumns;
 namespace SQLiteWorkflowDB.Tests
 {
     /// <summary>
-    /// Jobs J8 to J10 on a history database built from Schema/WorkflowHistory.sql
+    /// The history jobs on a history database built from Schema/WorkflowHistory.sql
     /// </summary>
     public class AnalysisSupportTests : DatabaseTest<SQLiteAnalysisSupport>
     {

@@ -7,7 +7,7 @@ using C = Zensaro.Data.SQLite.WorkflowScriptColumns;
 namespace SQLiteWorkflowDB.Tests
 {
     /// <summary>
-    /// Jobs J1 to J7 on a workflow script database built from Schema/WorkflowScript.sql, with a template of two analyses
+    /// The workflow script jobs on a workflow script database built from Schema/WorkflowScript.sql, with a template of two analyses
     /// </summary>
     public class WorkflowScriptTests : DatabaseTest<WorkflowScript>
     {
