@@ -464,8 +464,8 @@ namespace Zensaro.Data.SQLite
 
         public DataTable GetSupportFiles()
         {
-            const string sqlJobProgress = "select key, value from SupportFiles";
-            return ExecuteDataTable(sqlJobProgress);
+            const string sqlSupportFiles = "select key, value from SupportFiles";
+            return ExecuteDataTable(sqlSupportFiles);
         }
 
         public DataTable GetJobProgress()
