@@ -251,7 +251,6 @@ namespace Zensaro.Data.SQLite
 
         public List<string> GetSupportedAnalyses()
         {
-            string sqlCommand = string.Empty;
             List<string> analyses = new List<string>();
             string analysis = string.Empty;
 
